@@ -196,7 +196,6 @@ namespace LP_MineSweeper
             log("Game.Abort");
             aborted = true;
 
-            // Without give-away no update runs, so the status does not change to aborted at once.
             if (giveAwayAllMines)
             {
                 for (int row = 0; row < nRows; ++row)
@@ -206,9 +205,9 @@ namespace LP_MineSweeper
                         if (cell.IsMine)
                             cell.GiveAway();
                     }
-
-                UpdateGame(null);
             }
+
+            UpdateGame(null);
         }
     }
 }
