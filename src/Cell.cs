@@ -41,10 +41,10 @@ namespace LP_MineSweeper
         public bool IsMine { set; get; }
         public bool IsFlagged { set; get; }
         /// <summary>
-        /// A revealed cell with no neighbouring mines; flood fill opens every neighbour of such a
-        /// cell.
+        /// A revealed safe cell with no neighbouring mines; flood fill opens every neighbour of
+        /// such a cell.
         /// </summary>
-        public bool IsKnownToBeSafe => dangerLevel == 0 && IsRevealed;
+        public bool IsKnownToBeSafe => dangerLevel == 0 && IsRevealed && !IsMine;
 
         public Cell(Game game, int row, int col)
         {
@@ -106,6 +106,7 @@ namespace LP_MineSweeper
         public void Reveal()
         {
             IsRevealed = true;
+            IsFlagged = false;
             // Unsubscribing makes a revealed cell ignore every later click, flags included.
             MouseDown -= new MouseEventHandler(button_Click);
 
