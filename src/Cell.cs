@@ -137,14 +137,14 @@ namespace LP_MineSweeper
             if (IsMine)
             {
                 givenAway = true;
-                Invalidate();		// fÃ¶r att ge grafisk feedback
+                Invalidate();		// för att ge grafisk feedback
             }
         }
 
-        // Denna rutin anropas fÃ¶r GUI-komponenten om och nÃ¤r Invalidate() anropas
+        // Denna rutin anropas för GUI-komponenten om och när Invalidate() anropas
         private void button_Paint(object sender, PaintEventArgs e)
         {
-            if (!IsRevealed)         // andra fÃ¤rger (och bilder) behÃ¶ver vi inte rita
+            if (!IsRevealed)         // andra färger (och bilder) behöver vi inte rita
             {
                 int thickness = 3;
                 Color color = SystemColors.ControlLightLight;

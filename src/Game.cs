@@ -91,12 +91,12 @@ namespace LP_MineSweeper
             // Only a real reveal starts the clock, so a game begun with flags still reads zero
             // until the first left click.
             if (cell != null)
-                if (timer == null) // om detta Ã¤r vÃ¥rt fÃ¶rsta klickt, starta timern
+                if (timer == null) // om detta är vårt första klickt, starta timern
                 {
                     startTime = DateTime.Now;
                     timer = new Timer();		// precis innan vi startar uret ...
                     timer.Interval = 50; 	// ... med millisekunders intervall
-                    timer.Tick += new EventHandler(timerTick);   // ange vad som ska hÃ¤nda vid varje uppdatering
+                    timer.Tick += new EventHandler(timerTick);   // ange vad som ska hända vid varje uppdatering
                     timer.Start();
                 }
 
@@ -156,8 +156,8 @@ namespace LP_MineSweeper
             ShowTime?.Invoke(time.TotalSeconds);
         }
 
-        // Om en cell Ã¤r nybliven avslÃ¶jad: ge dess tomma grannar till fÃ¶re detsamma
-        // som anger att dessa ocksÃ¥ Ã¤r avslÃ¶jade och sÃ¥ vidare (sÃ¥ lÃ¤nge det behÃ¶vs).
+        // Om en cell är nybliven avslöjad: ge dess tomma grannar till före detsamma
+        // som anger att dessa också är avslöjade och så vidare (så länge det behövs).
         private void floodFill()
         {
             bool revealedMore = true;
