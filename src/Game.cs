@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Resources;
-using SevenSegment;
 
 namespace LP_MineSweeper
 {
@@ -51,8 +49,7 @@ namespace LP_MineSweeper
             for (int row = 0; row < nRows; ++row)
                 for (int col = 0; col < nCols; ++col)
                 {
-                    Cell cell = new Cell(this, row, col);
-                    board[row, col] = cell;
+                    board[row, col] = new Cell(this, row, col);
                 }
         }
 
@@ -152,8 +149,7 @@ namespace LP_MineSweeper
         {
             // Elapsed time is measured from startTime, so lost or late ticks do not build up
             // drift.
-            TimeSpan time		= DateTime.Now - startTime;
-            ShowTime?.Invoke(time.TotalSeconds);
+            ShowTime?.Invoke((DateTime.Now - startTime).TotalSeconds);
         }
 
         // Om en cell är nybliven avslöjad: ge dess tomma grannar till före detsamma
